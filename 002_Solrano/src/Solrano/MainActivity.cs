@@ -167,6 +167,7 @@ namespace Solrano
                     Java.Util.Locale.Default.Language);
 
                 Plugin.CurrentActivity.CrossCurrentActivity.Current.Init(this, savedInstanceState);
+                Xamarin.Forms.Forms.Init(this, savedInstanceState);
             }
             catch (Exception e)
             {

@@ -1,11 +1,237 @@
 #pragma warning disable 1591
 
+[assembly: global::Android.Runtime.ResourceDesigner("Solrano.Resource", IsApplication=true)]
+
 namespace Solrano {
 	
 	
 	public partial class Resource {
 		
+		public partial class Drawable {
+			
+			public const int cat0 = 2130837504;
+			public const int cat1 = 2130837505;
+			public const int cat10 = 2130837506;
+			public const int cat11 = 2130837507;
+			public const int cat12 = 2130837508;
+			public const int cat13 = 2130837509;
+			public const int cat2 = 2130837510;
+			public const int cat3 = 2130837511;
+			public const int cat4 = 2130837512;
+			public const int cat5 = 2130837513;
+			public const int cat6 = 2130837514;
+			public const int cat7 = 2130837515;
+			public const int cat8 = 2130837516;
+			public const int cat9 = 2130837517;
+			public const int CatAvatar = 2130837518;
+			public const int CatAvatarNoSel = 2130837519;
+			public const int dog0 = 2130837520;
+			public const int dog1 = 2130837521;
+			public const int dog2 = 2130837522;
+			public const int dog3 = 2130837523;
+			public const int dog4 = 2130837524;
+			public const int dog5 = 2130837525;
+			public const int dog6 = 2130837526;
+			public const int dog7 = 2130837527;
+			public const int DogAvatar = 2130837528;
+			public const int DogAvatarNoSel = 2130837529;
+			public const int Duck0 = 2130837530;
+			public const int Duck1 = 2130837531;
+			public const int Duck2 = 2130837532;
+			public const int Duck3 = 2130837533;
+			public const int Duck4 = 2130837534;
+			public const int Duck5 = 2130837535;
+			public const int Duck6 = 2130837536;
+			public const int Duck7 = 2130837537;
+			public const int DuckAvatar = 2130837538;
+			public const int DuckAvatarNoSel = 2130837539;
+			public const int Goat0 = 2130837540;
+			public const int Goat1 = 2130837541;
+			public const int Goat10 = 2130837542;
+			public const int Goat11 = 2130837543;
+			public const int Goat12 = 2130837544;
+			public const int Goat13 = 2130837545;
+			public const int Goat2 = 2130837546;
+			public const int Goat3 = 2130837547;
+			public const int Goat4 = 2130837548;
+			public const int Goat5 = 2130837549;
+			public const int Goat6 = 2130837550;
+			public const int Goat7 = 2130837551;
+			public const int Goat8 = 2130837552;
+			public const int Goat9 = 2130837553;
+			public const int GoatAvatar = 2130837554;
+			public const int GoatAvatarNoSel = 2130837555;
+			public const int Help = 2130837556;
+			public const int icon = 2130837557;
+			public const int TryCameraPuzzle = 2130837558;
+			public const int TryCreativeScribble = 2130837559;
+			public const int TryElectraAcRemote = 2130837560;
+			public const int TryHUZaround = 2130837561;
+			public const int TryKodiSimpleRemote = 2130837562;
+			public const int TryLightComm = 2130837563;
+			public const int TryMag33 = 2130837564;
+			public const int TryMagicLightingRemote = 2130837565;
+			public const int TryPhilipsTvRemote = 2130837566;
+			public const int TryPhilipsTvSimpleIrRemote = 2130837567;
+			public const int TrySamsungTvLikeRemoteIR = 2130837568;
+			public const int TrySamsungTvSimpleIrRemote = 2130837569;
+			public const int TrySamsungTvSimpleWifiRemote = 2130837570;
+			public const int TrySylalio = 2130837571;
+			
+			static Drawable() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable() {
+			}
+		}
+		
+		public partial class Id {
+			
+			public const int preview = 2131099648;
+			public const int faceOverlay = 2131099649;
+			public const int imgAnimalCat = 2131099650;
+			public const int imgAnimalDog = 2131099651;
+			public const int imgAnimalDuck = 2131099652;
+			public const int imgAnimalGoat = 2131099653;
+			public const int Equlizer = 2131099654;
+			public const int Equlizer5 = 2131099655;
+			public const int Equlizer6 = 2131099656;
+			public const int Equlizer7 = 2131099657;
+			public const int barThreshold = 2131099658;
+			public const int imgHelp = 2131099659;
+			public const int slTryText = 2131099660;
+			public const int tvTry = 2131099661;
+			public const int tvName = 2131099662;
+			public const int imgTry = 2131099663;
+			public const int frmHowToUse = 2131099664;
+			public const int btnGotIt = 2131099665;
+			
+			static Id() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Id() {
+			}
+		}
+		
+		public partial class Layout {
+			
+			public const int Main = 2130903040;
+			
+			static Layout() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Layout() {
+			}
+		}
+		
+		public partial class Raw {
+			
+			public const int baa = 2130968576;
+			public const int bark = 2130968577;
+			public const int meow = 2130968578;
+			public const int quack = 2130968579;
+			
+			static Raw() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Raw() {
+			}
+		}
+		
+		public partial class String {
+			
+			public const int ok = 2131034112;
+			public const int permission_camera_rationale = 2131034113;
+			
+			static String() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private String() {
+			}
+		}
+		
 		public partial class Styleable {
+			
+			public static int[] ActionBar;
+			public static int[] ActionBarLayout;
+			public static int[] ActionMenuItemView;
+			public static int[] ActionMode;
+			public static int[] ActivityChooserView;
+			public static int[] AlertDialog;
+			public static int[] AnimatedStateListDrawableCompat;
+			public static int[] AnimatedStateListDrawableItem;
+			public static int[] AnimatedStateListDrawableTransition;
+			public static int[] AppBarLayout;
+			public static int[] AppBarLayoutStates;
+			public static int[] AppBarLayout_Layout;
+			public static int[] AppCompatImageView;
+			public static int[] AppCompatSeekBar;
+			public static int[] AppCompatTextHelper;
+			public static int[] AppCompatTextView;
+			public static int[] AppCompatTheme;
+			public static int[] BottomAppBar;
+			public static int[] BottomNavigationView;
+			public static int[] BottomSheetBehavior_Layout;
+			public static int[] ButtonBarLayout;
+			public static int[] CardView;
+			public static int[] Chip;
+			public static int[] ChipGroup;
+			public static int[] CollapsingToolbarLayout;
+			public static int[] CollapsingToolbarLayout_Layout;
+			public static int[] ColorStateListItem;
+			public static int[] CompoundButton;
+			public static int[] CoordinatorLayout;
+			public static int[] CoordinatorLayout_Layout;
+			public static int[] DesignTheme;
+			public static int[] DrawerArrowToggle;
+			public static int[] FloatingActionButton;
+			public static int[] FloatingActionButton_Behavior_Layout;
+			public static int[] FlowLayout;
+			public static int[] FontFamily;
+			public static int[] FontFamilyFont;
+			public static int[] ForegroundLinearLayout;
+			public static int[] GradientColor;
+			public static int[] GradientColorItem;
+			public static int[] LinearLayoutCompat;
+			public static int[] LinearLayoutCompat_Layout;
+			public static int[] ListPopupWindow;
+			public static int[] LoadingImageView;
+			public static int[] MaterialButton;
+			public static int[] MaterialCardView;
+			public static int[] MaterialComponentsTheme;
+			public static int[] MediaRouteButton;
+			public static int[] MenuGroup;
+			public static int[] MenuItem;
+			public static int[] MenuView;
+			public static int[] NavigationView;
+			public static int[] PopupWindow;
+			public static int[] PopupWindowBackgroundState;
+			public static int[] RecycleListView;
+			public static int[] RecyclerView;
+			public static int[] ScrimInsetsFrameLayout;
+			public static int[] ScrollingViewBehavior_Layout;
+			public static int[] SearchView;
+			public static int[] SignInButton;
+			public static int[] Snackbar;
+			public static int[] SnackbarLayout;
+			public static int[] Spinner;
+			public static int[] StateListDrawable;
+			public static int[] StateListDrawableItem;
+			public static int[] SwitchCompat;
+			public static int[] TabItem;
+			public static int[] TabLayout;
+			public static int[] TextAppearance;
+			public static int[] TextInputLayout;
+			public static int[] ThemeEnforcement;
+			public static int[] Toolbar;
+			public static int[] View;
+			public static int[] ViewBackgroundHelper;
+			public static int[] ViewStubCompat;
 			
 			static Styleable() {
 				ActionBar = new int[] {
