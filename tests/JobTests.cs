@@ -73,6 +73,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ThresholdBandAndLevelAreKeptAndTheLevelStopsTheSound()
+        {
+            var app = new App();
+            app.Run("touch Equlizer 100;seek barThreshold 150");
+            app.Device["DEVICE_MIC"] = app.WriteTone(265, 2, 10000);
+            app.Device["DEVICE_CAMERA"] = app.WriteFile("camera.txt", string.Concat(Enumerable.Repeat("400 600 200 200\n", 60)));
+            string output = app.Run("screen;wait 1500");
+            Assert.Contains("id=barThreshold VISIBLE alpha=1 progress=150 translationY=96", output);
+            Assert.DoesNotContain("\nsound ", output);
+        }
+
+        [Fact]
         public void SpanishDeviceShowsSpanishTexts()
         {
             var app = new App();
