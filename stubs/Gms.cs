@@ -94,11 +94,10 @@ namespace Android.Gms.Vision
             var face = detections.Face;
             if (face != null)
             {
-                face.Id = tracker == null ? ++id : id;
                 if (tracker == null)
                 {
                     tracker = factory.Create(face);
-                    tracker.OnNewItem(id, face);
+                    tracker.OnNewItem(++id, face);
                 }
                 missing = 0;
                 tracker.OnUpdate(detections, face);
@@ -199,7 +198,6 @@ namespace Android.Gms.Vision.Faces
     {
         internal Face(float x, float y, float width, float height) { Position = new PointF(x, y); Width = width; Height = height; }
 
-        public int Id { get; internal set; }
         public PointF Position { get; }
         public float Width { get; }
         public float Height { get; }

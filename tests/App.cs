@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 namespace Tests
 {
@@ -31,18 +32,19 @@ namespace Tests
             return output.Result;
         }
 
-        public string WriteFile(string name, string text)
+        // The camera sees the face 400 600 200 200 in its first frames, then none.
+        public void SeeFace(int frames)
         {
-            string path = Path.Combine(Data, name);
-            File.WriteAllText(path, text);
-            return path;
+            Device["DEVICE_CAMERA"] = Path.Combine(Data, "camera.txt");
+            File.WriteAllText(Device["DEVICE_CAMERA"], string.Concat(Enumerable.Repeat("400 600 200 200\n", frames)));
         }
 
-        // A mono 16-bit 8000 Hz WAV file of a sine.
-        public string WriteTone(double hz, double seconds, double amplitude)
+        // The microphone hears a sine, as a mono 16-bit 8000 Hz WAV file.
+        public void HearTone(double hz, double seconds, double amplitude)
         {
             int n = (int)(8000 * seconds);
-            using var writer = new BinaryWriter(File.Create(Path.Combine(Data, "mic.wav")));
+            Device["DEVICE_MIC"] = Path.Combine(Data, "mic.wav");
+            using var writer = new BinaryWriter(File.Create(Device["DEVICE_MIC"]));
             writer.Write("RIFF"u8);
             writer.Write(36 + n * 2);
             writer.Write("WAVEfmt "u8);
@@ -54,7 +56,6 @@ namespace Tests
             writer.Write(n * 2);
             for (int i = 0; i < n; i++)
                 writer.Write((short)(amplitude * Math.Sin(2 * Math.PI * hz * i / 8000)));
-            return ((FileStream)writer.BaseStream).Name;
         }
     }
 }

@@ -55,7 +55,7 @@ namespace Tests
         public void FaceGetsTheChosenAnimalDrawnOverIt()
         {
             var app = new App();
-            app.Device["DEVICE_CAMERA"] = app.WriteFile("camera.txt", string.Concat(Enumerable.Repeat("400 600 200 200\n", 60)) + "-\n");
+            app.SeeFace(60);
             string output = app.Run("wait 500;tap imgAnimalDog;wait 500");
             Assert.Contains("draw cat0 310,510,690,890", output);
             Assert.Contains("draw dog0 371,555,661,845", output);
@@ -65,8 +65,8 @@ namespace Tests
         public void LoudBandWithAFacePlaysTheAnimalSound()
         {
             var app = new App();
-            app.Device["DEVICE_MIC"] = app.WriteTone(265, 2, 10000);
-            app.Device["DEVICE_CAMERA"] = app.WriteFile("camera.txt", string.Concat(Enumerable.Repeat("400 600 200 200\n", 60)));
+            app.HearTone(265, 2, 10000);
+            app.SeeFace(60);
             var sound = Regex.Match(app.Run("wait 1500"), "sound meow rate (.*)");
             Assert.True(sound.Success);
             Assert.InRange(float.Parse(sound.Groups[1].Value, CultureInfo.InvariantCulture), 0.85f, 1.25f);
@@ -77,8 +77,8 @@ namespace Tests
         {
             var app = new App();
             app.Run("touch Equlizer 100;seek barThreshold 150");
-            app.Device["DEVICE_MIC"] = app.WriteTone(265, 2, 10000);
-            app.Device["DEVICE_CAMERA"] = app.WriteFile("camera.txt", string.Concat(Enumerable.Repeat("400 600 200 200\n", 60)));
+            app.HearTone(265, 2, 10000);
+            app.SeeFace(60);
             string output = app.Run("screen;wait 1500");
             Assert.Contains("id=barThreshold VISIBLE alpha=1 progress=150 translationY=96", output);
             Assert.DoesNotContain("\nsound ", output);

@@ -200,7 +200,7 @@ namespace Android.Content.Res
 
         public int GetIdentifier(string name, string defType, string defPackage) => Find(defType, name);
 
-        public string GetString(int id) => XDocument.Load(PathOf(Find("string", "Strings"), ".xml")).Root.Elements("string").First(e => (string)e.Attribute("name") == NameOf(id)).Value;
+        public string GetString(int id) => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Resources", "values", "Strings.xml")).Root.Elements("string").First(e => (string)e.Attribute("name") == NameOf(id)).Value;
 
         internal static int Find(string type, string name)
         {
@@ -217,8 +217,7 @@ namespace Android.Content.Res
         internal static string PathOf(int id, string extension)
         {
             Load();
-            var (type, name) = names.TryGetValue(id, out var n) ? n : ("values", "Strings");
-            return Path.Combine(AppContext.BaseDirectory, "Resources", type, name + extension);
+            return Path.Combine(AppContext.BaseDirectory, "Resources", names[id].Type, names[id].Name + extension);
         }
     }
 }
@@ -357,8 +356,7 @@ namespace Android.Support.V4.Content
 
         public static Android.Content.PM.Permission CheckSelfPermission(Context context, string permission)
         {
-            lock (Granted)
-                return Granted.Contains(permission) ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied;
+            return Granted.Contains(permission) ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied;
         }
     }
 }
@@ -382,8 +380,7 @@ namespace Android.Support.V4.App
                 {
                     Console.WriteLine("permission " + permissions[i] + (results[i] == Android.Content.PM.Permission.Granted ? " granted" : " denied"));
                     if (results[i] == Android.Content.PM.Permission.Granted)
-                        lock (ContextCompat.Granted)
-                            ContextCompat.Granted.Add(permissions[i]);
+                        ContextCompat.Granted.Add(permissions[i]);
                 }
                 activity.OnRequestPermissionsResult(requestCode, permissions, results);
             }, null);
