@@ -59,6 +59,8 @@ namespace Tests
             string output = app.Run("wait 500;tap imgAnimalDog;wait 500");
             Assert.Contains("draw cat0 310,510,690,890", output);
             Assert.Contains("draw dog0 371,555,661,845", output);
+            string resumed = app.Run("wait 300;pause;wait 200;resume;screen;wait 500");
+            Assert.Contains("draw dog", resumed.Substring(resumed.IndexOf("id=frmHowToUse")));
         }
 
         [Fact]
@@ -70,6 +72,8 @@ namespace Tests
             var sound = Regex.Match(app.Run("wait 1500"), "sound meow rate (.*)");
             Assert.True(sound.Success);
             Assert.InRange(float.Parse(sound.Groups[1].Value, CultureInfo.InvariantCulture), 0.85f, 1.25f);
+            string paused = app.Run("wait 300;pause;wait 200;screen;wait 1200");
+            Assert.DoesNotContain("\nsound ", paused.Substring(paused.IndexOf("id=frmHowToUse")));
         }
 
         [Fact]

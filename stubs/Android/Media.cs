@@ -18,6 +18,8 @@ namespace Android.Media
 
     public enum Encoding { Pcm16bit = 2 }
 
+    public enum RecordState { Stopped = 1, Recording = 3 }
+
     public enum Stream { NotificationDefault = -1 }
 
     public class AudioRecord
@@ -42,7 +44,15 @@ namespace Android.Media
             }
         }
 
-        public void StartRecording() => clock = Stopwatch.StartNew();
+        public RecordState RecordingState { get; private set; } = RecordState.Stopped;
+
+        public void StartRecording()
+        {
+            clock = Stopwatch.StartNew();
+            RecordingState = RecordState.Recording;
+        }
+
+        public void Release() => RecordingState = RecordState.Stopped;
 
         // Completes once the microphone has heard the samples asked for.
         public async Task<int> ReadAsync(short[] audioData, int offsetInShorts, int sizeInShorts)

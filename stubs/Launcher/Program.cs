@@ -59,6 +59,8 @@ namespace Launcher
                 case "seek": ((SeekBar)view).Seek(int.Parse(words[2])); break;
                 case "screen": Print(activity.Window.DecorView, ""); break;
                 case "back": activity.OnBackPressed(); break;
+                case "pause": activity.PerformPause(); break;
+                case "resume": activity.PerformResume(); break;
                 default: Console.Error.WriteLine("unknown command: " + words[0]); break;
             }
         }

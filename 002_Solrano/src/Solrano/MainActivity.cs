@@ -385,6 +385,7 @@ namespace Solrano
         private int Bark;
         private int Quack;
         private int Baa;
+        private int AnimalSoundStream;
 
         SeekBar barThreshold;
         private int ThresholdEqulizerBarInx = 6;
@@ -403,7 +404,12 @@ namespace Solrano
         {
             base.OnResume();
 
-            if (!IsFirstOnResume) return;
+            if (!IsFirstOnResume)
+            {
+                if (audioRecorder != null)
+                    StartCameraSource();
+                return;
+            }
             IsFirstOnResume = false;
 
             bool bPerm = false;
@@ -627,6 +633,7 @@ namespace Solrano
         {
             base.OnPause();
             mPreview?.Stop();
+            audioRecorder?.Release();
         }
 
         protected override void OnDestroy()
@@ -777,7 +784,7 @@ namespace Solrano
                 return;
             }
 
-            Snackbar.Make(mGraphicOverlay, Android.Manifest.Permission.RecordAudio, 
+            Snackbar.Make(mGraphicOverlay, Resource.String.permission_audio_rationale,
                 Snackbar.LengthIndefinite)
            .SetAction(Resource.String.ok, delegate (View o) { ActivityCompat.RequestPermissions(this, permissions, RC_HANDLE_AUDIO_PERM); })
            .Show();
@@ -794,7 +801,7 @@ namespace Solrano
             catch (Exception e)
             {
             }
-            while (true)
+            while (audioRecorder.RecordingState == RecordState.Recording)
             {
                 try
                 {
@@ -855,12 +862,12 @@ namespace Solrano
                         SpectrumValue[ThresholdEqulizerBarInx] > barThreshold.Progress)
                     {
                         float rnd2 = (float)(SelectedAnimalSoundRateMin + rnd.NextDouble() * (SelectedAnimalSoundRateMax - SelectedAnimalSoundRateMin));
-                        int i2 = sp.Play(SelectedAnimalSound, 1, 1, 1, 0, rnd2);
+                        AnimalSoundStream = sp.Play(SelectedAnimalSound, 1, 1, 1, 0, rnd2);
                         swAnimalSound.Start();
                     }
                     if (swAnimalSound.Elapsed > tsCat1)
                     {
-                        sp.Stop(Meow);
+                        sp.Stop(AnimalSoundStream);
                         swAnimalSound.Reset();
 
                         CurrentFaceFrameIndex = 0;

@@ -146,6 +146,7 @@ namespace Solrano {
 			
 			public const int ok = 2131034112;
 			public const int permission_camera_rationale = 2131034113;
+			public const int permission_audio_rationale = 2131034114;
 			
 			static String() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

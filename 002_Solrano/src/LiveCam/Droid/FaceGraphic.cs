@@ -37,14 +37,16 @@ namespace LiveCam.Droid
             // this frame.
             try
             {
-                // Offsets are fractions of the face size, added after translation. With a face
-                // width of 200 and an offset of 0.1, the centre moves by 20.
-                float cx = TranslateX(mFace.Position.X + mFace.Width / 2) + mFace.Width * Solrano.MainActivity.SelectedAnimalFaceOffsetX;
-                float cy = TranslateY(mFace.Position.Y + mFace.Height / 2) + mFace.Height * Solrano.MainActivity.SelectedAnimalFaceOffsetY;
+                // One read of mFace, so that position and size come from the same face.
+                Face face = mFace;
+                // Offsets are fractions of the face size on the overlay, added after translation.
+                // With a face 200 overlay pixels wide and an offset of 0.1, the centre moves by 20.
+                float cx = TranslateX(face.Position.X + face.Width / 2) + ScaleX(face.Width) * Solrano.MainActivity.SelectedAnimalFaceOffsetX;
+                float cy = TranslateY(face.Position.Y + face.Height / 2) + ScaleY(face.Height) * Solrano.MainActivity.SelectedAnimalFaceOffsetY;
                 // Half-extents times the scale, so the picture covers the face box times the scale
                 // and is centred on (cx, cy).
-                float sx = ScaleX(mFace.Width / 2) * Solrano.MainActivity.SelectedAnimalFaceScale;
-                float sy = ScaleY(mFace.Height / 2) * Solrano.MainActivity.SelectedAnimalFaceScale;
+                float sx = ScaleX(face.Width / 2) * Solrano.MainActivity.SelectedAnimalFaceScale;
+                float sy = ScaleY(face.Height / 2) * Solrano.MainActivity.SelectedAnimalFaceScale;
                 float l = cx - sx;
                 float t = cy - sy;
                 float r = cx + sx;
