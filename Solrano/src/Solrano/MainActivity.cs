@@ -187,20 +187,20 @@ namespace Solrano
                     {
                         case Resource.Id.imgAnimalCat:
                             FindViewById<ImageButton>(SelectedAnimalDrawableId).SetImageResource(Resource.Drawable.CatAvatarNoSel);
-                            FindViewById<ImageButton>(SelectedAnimalDrawableId).Alpha = (float)0.7;
+                            FindViewById<ImageButton>(SelectedAnimalDrawableId).Alpha = 0.7f;
 
                             break;
                         case Resource.Id.imgAnimalDog:
                             FindViewById<ImageButton>(SelectedAnimalDrawableId).SetImageResource(Resource.Drawable.DogAvatarNoSel);
-                            FindViewById<ImageButton>(SelectedAnimalDrawableId).Alpha = (float)0.7;
+                            FindViewById<ImageButton>(SelectedAnimalDrawableId).Alpha = 0.7f;
                             break;
                         case Resource.Id.imgAnimalDuck:
                             FindViewById<ImageButton>(SelectedAnimalDrawableId).SetImageResource(Resource.Drawable.DuckAvatarNoSel);
-                            FindViewById<ImageButton>(SelectedAnimalDrawableId).Alpha = (float)0.7;
+                            FindViewById<ImageButton>(SelectedAnimalDrawableId).Alpha = 0.7f;
                             break;
                         case Resource.Id.imgAnimalGoat:
                             FindViewById<ImageButton>(SelectedAnimalDrawableId).SetImageResource(Resource.Drawable.GoatAvatarNoSel);
-                            FindViewById<ImageButton>(SelectedAnimalDrawableId).Alpha = (float)0.7;
+                            FindViewById<ImageButton>(SelectedAnimalDrawableId).Alpha = 0.7f;
                             break;
                         default:
                             break;
@@ -283,7 +283,7 @@ namespace Solrano
 
                 ImageButton btn = FindViewById<ImageButton>(SelectedAnimalDrawableId);
                 btn.SetImageResource(drawableAnimalId);
-                btn.Alpha = (float)1;
+                btn.Alpha = 1;
 
                 SelectedAnimalFaceBitmaps = GetSelectedAnimalFaces();
             }
@@ -316,8 +316,7 @@ namespace Solrano
                 Android.Graphics.Bitmap[] faces = new Android.Graphics.Bitmap[SelectedAnimalFramesCount];
                 for (int i = 0; i < SelectedAnimalFramesCount; i++)
                 {
-                    string index = i.ToString();
-                    System.Reflection.FieldInfo field = typeof(Resource.Drawable).GetField(SelectedAnimalName + index);
+                    System.Reflection.FieldInfo field = typeof(Resource.Drawable).GetField(SelectedAnimalName + i);
                     int drawableId = (int)field.GetValue(null);
                     faces[i] = BitmapFactory.DecodeResource(Android.App.Application.Context.Resources, drawableId);
                 }
@@ -488,7 +487,6 @@ namespace Solrano
                 SetContentView(Resource.Layout.Main);
 
                 ISharedPreferences prefs = GetSharedPreferences(PREF_ID, FileCreationMode.Private);
-                int bla2 = prefs.GetInt("ThresholdEqulizerBarInx", 6);
 
                 Window.AddFlags(WindowManagerFlags.Fullscreen);
                 mPreview = FindViewById<CameraSourcePreview>(Resource.Id.preview);
@@ -686,7 +684,7 @@ namespace Solrano
             FaceDetector detector = new FaceDetector.Builder(context)
             .SetClassificationType(ClassificationType.All)
             .SetProminentFaceOnly(true)
-            .SetMinFaceSize((float)0.1)
+            .SetMinFaceSize(0.1f)
             .Build();
 
             detector.SetProcessor(
@@ -805,7 +803,7 @@ namespace Solrano
             {
                 try
                 {
-                    var result = await audioRecorder.ReadAsync(data16bit, 0, buffsamples);
+                    await audioRecorder.ReadAsync(data16bit, 0, buffsamples);
                     data16bit.CopyTo(sampleBuffer, 0);
                     double[] spectrum = FourierTransform.Spectrum(ref sampleBuffer, 1);
 
@@ -827,9 +825,9 @@ namespace Solrano
                     {
                         try
                         {
-                            double fPower = ((double)spectrum[i]) / 512 / 32767;
+                            double fPower = spectrum[i] / 512 / 32767;
 
-                            double SpectrumValDB = ((double)(20 * Math.Log10(fPower)));
+                            double SpectrumValDB = 20 * Math.Log10(fPower);
 
                             SpectrumVal = ((SpectrumValDB - MinDB) / MaxDB) * VertMax;
                             if (SpectrumVal3 < SpectrumVal)
