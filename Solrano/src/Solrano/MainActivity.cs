@@ -174,33 +174,33 @@ namespace Solrano
             }
         }
 
-        private void SetSelectedAnimal(int SelAnimDrawId)
+        private void SetSelectedAnimal(int animalButtonId)
         {
-            if (SelAnimDrawId == SelectedAnimalDrawableId) return;
+            if (animalButtonId == SelectedAnimalButtonId) return;
             try
             {
                 int drawableAnimalId = 0;
 
-                if (SelectedAnimalDrawableId != 0)
+                if (SelectedAnimalButtonId != 0)
                 {
-                    switch (SelectedAnimalDrawableId)
+                    switch (SelectedAnimalButtonId)
                     {
                         case Resource.Id.imgAnimalCat:
-                            FindViewById<ImageButton>(SelectedAnimalDrawableId).SetImageResource(Resource.Drawable.CatAvatarNoSel);
-                            FindViewById<ImageButton>(SelectedAnimalDrawableId).Alpha = 0.7f;
+                            FindViewById<ImageButton>(SelectedAnimalButtonId).SetImageResource(Resource.Drawable.CatAvatarNoSel);
+                            FindViewById<ImageButton>(SelectedAnimalButtonId).Alpha = 0.7f;
 
                             break;
                         case Resource.Id.imgAnimalDog:
-                            FindViewById<ImageButton>(SelectedAnimalDrawableId).SetImageResource(Resource.Drawable.DogAvatarNoSel);
-                            FindViewById<ImageButton>(SelectedAnimalDrawableId).Alpha = 0.7f;
+                            FindViewById<ImageButton>(SelectedAnimalButtonId).SetImageResource(Resource.Drawable.DogAvatarNoSel);
+                            FindViewById<ImageButton>(SelectedAnimalButtonId).Alpha = 0.7f;
                             break;
                         case Resource.Id.imgAnimalDuck:
-                            FindViewById<ImageButton>(SelectedAnimalDrawableId).SetImageResource(Resource.Drawable.DuckAvatarNoSel);
-                            FindViewById<ImageButton>(SelectedAnimalDrawableId).Alpha = 0.7f;
+                            FindViewById<ImageButton>(SelectedAnimalButtonId).SetImageResource(Resource.Drawable.DuckAvatarNoSel);
+                            FindViewById<ImageButton>(SelectedAnimalButtonId).Alpha = 0.7f;
                             break;
                         case Resource.Id.imgAnimalGoat:
-                            FindViewById<ImageButton>(SelectedAnimalDrawableId).SetImageResource(Resource.Drawable.GoatAvatarNoSel);
-                            FindViewById<ImageButton>(SelectedAnimalDrawableId).Alpha = 0.7f;
+                            FindViewById<ImageButton>(SelectedAnimalButtonId).SetImageResource(Resource.Drawable.GoatAvatarNoSel);
+                            FindViewById<ImageButton>(SelectedAnimalButtonId).Alpha = 0.7f;
                             break;
                         default:
                             break;
@@ -210,16 +210,16 @@ namespace Solrano
                         SelectedAnimalFaceBitmaps[i].Dispose();
                     }
                 }
-                SelectedAnimalDrawableId = SelAnimDrawId;
+                SelectedAnimalButtonId = animalButtonId;
                 CurrentFaceFrameIndex = 0;
 
                 ISharedPreferences prefs = GetSharedPreferences(PREF_ID, 
                     FileCreationMode.Private);
                 ISharedPreferencesEditor editor = prefs.Edit();
-                editor.PutInt("SelectedAnimalDrawableId", SelectedAnimalDrawableId);
+                editor.PutInt("SelectedAnimalDrawableId", SelectedAnimalButtonId);
                 editor.Commit();
 
-                    switch (SelectedAnimalDrawableId)
+                    switch (SelectedAnimalButtonId)
                 {
                     case Resource.Id.imgAnimalCat:
                         SelectedAnimalName = CAT_NAME;
@@ -281,7 +281,7 @@ namespace Solrano
                         break;
                 }
 
-                ImageButton btn = FindViewById<ImageButton>(SelectedAnimalDrawableId);
+                ImageButton btn = FindViewById<ImageButton>(SelectedAnimalButtonId);
                 btn.SetImageResource(drawableAnimalId);
                 btn.Alpha = 1;
 
@@ -294,7 +294,7 @@ namespace Solrano
 
         private const string PREF_ID = "Solrano";
 
-        private int SelectedAnimalDrawableId;
+        private int SelectedAnimalButtonId;
         public static Android.Graphics.Bitmap[] SelectedAnimalFaceBitmaps;
         public static string SelectedAnimalName;
         private static int SelectedAnimalFramesCount;
@@ -332,7 +332,7 @@ namespace Solrano
         private Stopwatch swAnimalSound = new Stopwatch();
         private Random rnd = new Random();
 
-        private TimeSpan tsCat1 = TimeSpan.FromSeconds(0.5);
+        private TimeSpan tsAnimalSound = TimeSpan.FromSeconds(0.5);
         private float MeowTestValue = 0.85f;
         private const float MEOW_RATE_MIN = 0.85f;
         private const float MEOW_RATE_MAX = 1.25f;
@@ -411,17 +411,17 @@ namespace Solrano
             }
             IsFirstOnResume = false;
 
-            bool bPerm = false;
+            bool bCameraPerm = false;
             do
             {
-                bPerm = await IsPermissions(Permission.Camera);
-            } while (bPerm == false);
+                bCameraPerm = await IsPermissions(Permission.Camera);
+            } while (bCameraPerm == false);
 
-            bool bPerm2 = false;
+            bool bMicrophonePerm = false;
             do
             {
-                bPerm2 = await IsPermissions(Permission.Microphone);
-            } while (bPerm2 == false);
+                bMicrophonePerm = await IsPermissions(Permission.Microphone);
+            } while (bMicrophonePerm == false);
 
             SetupUI();
 
@@ -497,10 +497,10 @@ namespace Solrano
                 {
                     if (e.Event.Action == MotionEventActions.Down)
                     {
-                        float f1 = e.Event.GetY();
-                        int kdd = (int)f1 / EqulizerProgressBarHeight;
-                        barThreshold.TranslationY = kdd * EqulizerProgressBarHeight;
-                        ThresholdEqulizerBarInx = 5 + kdd;
+                        float touchY = e.Event.GetY();
+                        int barOffset = (int)touchY / EqulizerProgressBarHeight;
+                        barThreshold.TranslationY = barOffset * EqulizerProgressBarHeight;
+                        ThresholdEqulizerBarInx = 5 + barOffset;
                         ISharedPreferences prefs2 = GetSharedPreferences(PREF_ID,
                                 FileCreationMode.Private);
                         ISharedPreferencesEditor editor = prefs2.Edit();
@@ -539,7 +539,7 @@ namespace Solrano
                 ImageButton btnCat = FindViewById<ImageButton>(Resource.Id.imgAnimalCat);
                 btnCat.Click += delegate (object s, EventArgs e)
                 {
-                    if (SelectedAnimalDrawableId == Resource.Id.imgAnimalCat)
+                    if (SelectedAnimalButtonId == Resource.Id.imgAnimalCat)
                         Equlizer.Visibility = Equlizer.Visibility == ViewStates.Visible ? ViewStates.Gone : ViewStates.Visible;
                     else
                         SetSelectedAnimal(Resource.Id.imgAnimalCat);
@@ -548,7 +548,7 @@ namespace Solrano
                 ImageButton btnDog = FindViewById<ImageButton>(Resource.Id.imgAnimalDog);
                 btnDog.Click += delegate (object s, EventArgs e)
                 {
-                    if (SelectedAnimalDrawableId == Resource.Id.imgAnimalDog)
+                    if (SelectedAnimalButtonId == Resource.Id.imgAnimalDog)
                         Equlizer.Visibility = Equlizer.Visibility == ViewStates.Visible ? ViewStates.Gone : ViewStates.Visible;
                     else
                         SetSelectedAnimal(Resource.Id.imgAnimalDog);
@@ -557,7 +557,7 @@ namespace Solrano
                 ImageButton btnDuck = FindViewById<ImageButton>(Resource.Id.imgAnimalDuck);
                 btnDuck.Click += delegate (object s, EventArgs e)
                 {
-                    if (SelectedAnimalDrawableId == Resource.Id.imgAnimalDuck)
+                    if (SelectedAnimalButtonId == Resource.Id.imgAnimalDuck)
                         Equlizer.Visibility = Equlizer.Visibility == ViewStates.Visible ? ViewStates.Gone : ViewStates.Visible;
                     else
                         SetSelectedAnimal(Resource.Id.imgAnimalDuck);
@@ -566,7 +566,7 @@ namespace Solrano
                 ImageButton btnGoat = FindViewById<ImageButton>(Resource.Id.imgAnimalGoat);
                 btnGoat.Click += delegate (object s, EventArgs e)
                 {
-                    if (SelectedAnimalDrawableId == Resource.Id.imgAnimalGoat)
+                    if (SelectedAnimalButtonId == Resource.Id.imgAnimalGoat)
                         Equlizer.Visibility = Equlizer.Visibility == ViewStates.Visible ? ViewStates.Gone : ViewStates.Visible;
                     else
                         SetSelectedAnimal(Resource.Id.imgAnimalGoat);
@@ -671,7 +671,7 @@ namespace Solrano
         }
 
         GraphicFaceTracker FaceTracker = null;
-        private bool IsFaceTracker;
+        private bool IsFaceTracked;
 
         private void CreateCameraSource()
         {
@@ -705,7 +705,7 @@ namespace Solrano
             FaceTracker = new GraphicFaceTracker(mGraphicOverlay, mCameraSource);
             FaceTracker.TrackingChanged += delegate (object s, bool e)
             {
-                IsFaceTracker = e;
+                IsFaceTracked = e;
             };
         }
 
@@ -810,13 +810,13 @@ namespace Solrano
                     double[] SpectrumValue = new double[_NumOfBars];
 
                     double SpectrumVal = 0;
-                    double SpectrumVal2 = 0;
-                    double SpectrumVal3 = 0;
+                    double PrevSpectrumBarMax = 0;
+                    double SpectrumBarMax = 0;
 
                     double MinDB = -90;
                     double MaxDB = 90;
                     double VertMax = 155.953125;
-                    int ThisSpectrumBarsMaxInxInx = 0;
+                    int SpectrumBarInx = 0;
                     int _VerticalLengthMax = 160;
 
                     double[] FFTData = new double[_NumOfBars];
@@ -830,21 +830,21 @@ namespace Solrano
                             double SpectrumValDB = 20 * Math.Log10(fPower);
 
                             SpectrumVal = ((SpectrumValDB - MinDB) / MaxDB) * VertMax;
-                            if (SpectrumVal3 < SpectrumVal)
-                                SpectrumVal3 = SpectrumVal;
-                            if (SpectrumVal3 < 0)
-                                SpectrumVal3 = 0;
+                            if (SpectrumBarMax < SpectrumVal)
+                                SpectrumBarMax = SpectrumVal;
+                            if (SpectrumBarMax < 0)
+                                SpectrumBarMax = 0;
 
-                            if (i == ThisSpectrumBarsMaxIndex[ThisSpectrumBarsMaxInxInx])
+                            if (i == ThisSpectrumBarsMaxIndex[SpectrumBarInx])
                             {
 
-                                if (SpectrumVal3 > _VerticalLengthMax)
-                                    SpectrumVal3 = _VerticalLengthMax;
+                                if (SpectrumBarMax > _VerticalLengthMax)
+                                    SpectrumBarMax = _VerticalLengthMax;
 
-                                SpectrumValue[ThisSpectrumBarsMaxInxInx] = SpectrumVal3;
-                                SpectrumVal2 = SpectrumVal3;
-                                SpectrumVal3 = 0;
-                                ThisSpectrumBarsMaxInxInx++;
+                                SpectrumValue[SpectrumBarInx] = SpectrumBarMax;
+                                PrevSpectrumBarMax = SpectrumBarMax;
+                                SpectrumBarMax = 0;
+                                SpectrumBarInx++;
                             }
                         }
                         catch (Exception)
@@ -856,14 +856,14 @@ namespace Solrano
                     Equlizer6.Progress = (int)SpectrumValue[6];
                     Equlizer7.Progress = (int)SpectrumValue[7];
 
-                    if (IsFaceTracker == true && swAnimalSound.IsRunning == false &&
+                    if (IsFaceTracked == true && swAnimalSound.IsRunning == false &&
                         SpectrumValue[ThresholdEqulizerBarInx] > barThreshold.Progress)
                     {
-                        float rnd2 = (float)(SelectedAnimalSoundRateMin + rnd.NextDouble() * (SelectedAnimalSoundRateMax - SelectedAnimalSoundRateMin));
-                        AnimalSoundStream = sp.Play(SelectedAnimalSound, 1, 1, 1, 0, rnd2);
+                        float rate = (float)(SelectedAnimalSoundRateMin + rnd.NextDouble() * (SelectedAnimalSoundRateMax - SelectedAnimalSoundRateMin));
+                        AnimalSoundStream = sp.Play(SelectedAnimalSound, 1, 1, 1, 0, rate);
                         swAnimalSound.Start();
                     }
-                    if (swAnimalSound.Elapsed > tsCat1)
+                    if (swAnimalSound.Elapsed > tsAnimalSound)
                     {
                         sp.Stop(AnimalSoundStream);
                         swAnimalSound.Reset();
@@ -872,8 +872,8 @@ namespace Solrano
                     }
                     if (swAnimalSound.IsRunning == true)
                     {
-                        double d2 = swAnimalSound.Elapsed.TotalMilliseconds / tsCat1.TotalMilliseconds;
-                        CurrentFaceFrameIndex = (int)(SelectedAnimalFramesCount * d2);
+                        double elapsedFraction = swAnimalSound.Elapsed.TotalMilliseconds / tsAnimalSound.TotalMilliseconds;
+                        CurrentFaceFrameIndex = (int)(SelectedAnimalFramesCount * elapsedFraction);
                     }
 
                     FFTData = SpectrumValue;
