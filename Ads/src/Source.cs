@@ -24,9 +24,9 @@ namespace Ads
 
         public static Ad GetRndAd()
         {
-            var filterAds = AdsTryApps.FindAll(ad => ad.Url != Android.App.Application.Context.PackageName);
-            var rndAd = new Random();
-            return filterAds[rndAd.Next(filterAds.Count)];
+            var filteredAds = AdsTryApps.FindAll(ad => ad.Url != Android.App.Application.Context.PackageName);
+            var rnd = new Random();
+            return filteredAds[rnd.Next(filteredAds.Count)];
         }
 	}
 }
