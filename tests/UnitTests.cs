@@ -7,8 +7,8 @@ using Xunit;
 
 namespace Tests
 {
-    // The parts that the jobs rest on, called as the app calls them.
-    public class PartTests
+    // The code that the screens rest on, called as the app calls it.
+    public class UnitTests
     {
         [Fact]
         public void SpectrumPeaksAtTheSinesBinAndIsZeroInSilence()

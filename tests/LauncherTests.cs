@@ -6,8 +6,8 @@ using Xunit;
 
 namespace Tests
 {
-    // The jobs, each through stubs/Launcher on input made here.
-    public class JobTests
+    // What the user does and sees, each run through stubs/Launcher on input made here.
+    public class LauncherTests
     {
         [Fact]
         public void HelpPanelShowsOnTheFirstStartOnly()
